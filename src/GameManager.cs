@@ -15,22 +15,6 @@ public enum AmbientType
     FingerFlickTeam2,
     BoardSlap
 }
-public enum Mode
-{
-    Idle = 0,
-    FingerFlickTeam1,
-    FingerFlickTeam2,
-    FingerTiltTeam1,
-    FingerTiltTeam2,
-    Mix1Team1,
-    Mix1Team2,
-    Mix2Team1,
-    Mix2Team2,
-    TwoHandsTeam1,
-    TwoHandsTeam2,
-    AllCheering,
-    AllApplause
-}
 public enum AnimationClip
 {
     None_Cheering=0,
@@ -51,7 +35,6 @@ public enum AnimationClip
     Pint,
     Idle_Mix_2
 }
-public enum whichCanvas { title = 0, ingame = 1, username = 2};
 public class GameManager : MonoBehaviour
 {
 

@@ -16,5 +16,7 @@ public enum Mode
     Mix2Team1,
     Mix2Team2,
     TwoHandsTeam1,
-    TwoHandsTeam2
+    TwoHandsTeam2,
+    FingerTiltTeam1,
+    FingerTiltTeam2
 }
