@@ -76,7 +76,7 @@ public class GUIScript : MonoBehaviour
     /// </summary>
     public void TogglePlayer(int index)
     {
-        mobj_turnText.text = "Turn: " + (gbln_Playing_CPU && index == 1 ? "CPU" : "Player " + (index + 1));
+        mobj_turnText.text = (gbln_Playing_CPU && index == 1 ? "CPU" : "Player " + (index + 1));
     }
 
     public void EnableViewButton(bool enable)

@@ -526,13 +526,13 @@ public class GameManager : MonoBehaviour
             } else {
                 // toggle players
                 activePlayerIndex++;
-                mobj_guiScript.TogglePlayer(activePlayerIndex);
 
                 // reset shotplayer
                 if (activePlayerIndex > players.Count - 1)
                 {
                     activePlayerIndex = 0;
                 }
+                mobj_guiScript.TogglePlayer(activePlayerIndex);
 
                 // set active puck
                 if (activePlayerIndex == 0)
