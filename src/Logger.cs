@@ -260,9 +260,6 @@ public class Logger : MonoBehaviour {
             var sb = new System.Text.StringBuilder();
             using (XmlWriter xmlWriter = XmlWriter.Create(sb, xmlWriterSettings))
             {
-                // Writer settings are read-only once the writer exists, so this assignment throws
-                // and the catch drops the event.
-                xmlWriter.Settings.Encoding = System.Text.Encoding.UTF8;
                 xmlWriter.WriteStartDocument();
                 
                 xmlWriter.WriteStartElement("data");
@@ -322,11 +319,19 @@ public class Logger : MonoBehaviour {
                 hasException = true;
                 exception_Queue.Enqueue(logException);
 
-                // The same object was already enqueued above, so both queue entries end up
-                // carrying this message.
-                logException.exceptionError = "Max error count hit. Shutdown exception logging.";
-                logException.stackTrace = stackTrace;
-                exception_Queue.Enqueue(logException);
+                // The cap's message goes in a LogException of its own, so the error above keeps
+                // its message.
+                exception_Queue.Enqueue(new LogException
+                {
+                    username = logException.username,
+                    uniqueId = logException.uniqueId,
+                    deviceModel = logException.deviceModel,
+                    operationSystem = logException.operationSystem,
+                    processor = logException.processor,
+                    memory = logException.memory,
+                    exceptionError = "Max error count hit. Shutdown exception logging.",
+                    stackTrace = stackTrace
+                });
             }
 
             if (hasException == false)
