@@ -109,6 +109,7 @@ public class GameTests : IDisposable
         Assert.StartsWith("screen: ingame", screen);
         Assert.Contains("Inning: Inning 2", screen);
         Assert.Contains("Message: Inning Change", screen);
+        Assert.Contains("Turn: " + (host.game.players[1].score > host.game.players[0].score ? "CPU" : "Player 1"), screen);
         PlayInning(host);
         Assert.StartsWith("screen: winner", host.Screen());
     }
@@ -116,7 +117,11 @@ public class GameTests : IDisposable
     [Fact]
     public void StartBeginsTheMatchWithPlayerOnesPuck()
     {
-        string screen = Started().Screen();
+        Host host = Started();
+        string screen = host.Screen();
+        Assert.True(host.game.leftArrow.activeSelf);
+        Assert.Equal(new Vector3(-0.3f, 0.02f, -8.6f), host.game.leftArrow.transform.position);
+        Assert.Equal(new Vector3(0.3f, 0.02f, -8.6f), host.game.rightArrow.transform.position);
         Assert.Contains("Message: Begin\n    Match", screen);
         Assert.Contains("Inning: Inning 1", screen);
         Assert.Contains("Player1Score: 0", screen);
@@ -272,6 +277,7 @@ public class GameTests : IDisposable
         Assert.Contains("camera: (0.00, 1.50, -10.50)", screen);
         Assert.DoesNotContain("puck ", screen);
         Assert.True(host.game.isGameOver);
+        Assert.Equal(0, host.game.players[0].totalScore);
     }
 
     [Fact]
