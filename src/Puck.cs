@@ -332,6 +332,7 @@ public class Puck : MonoBehaviour
                         {
                             offset = transform.position.y;
                             _puckState = PuckState.Aiming;
+                            movingForward = false;
 
                             Cursor.visible = false;
 
