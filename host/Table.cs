@@ -53,6 +53,8 @@ public static class Table
         game.leftArrow = Box("ArrowLeft", Vector3.zero, new Vector3(0.2f, 0.04f, 0.2f)).gameObject;
         game.rightArrow = Box("ArrowRight", Vector3.zero, new Vector3(0.2f, 0.04f, 0.2f)).gameObject;
         game.leftArrow.tag = game.rightArrow.tag = "Arrow";
+        // The arrows are buttons over the table: their boxes stand above the pucks.
+        game.leftArrow.GetComponent<BoxCollider>().center = game.rightArrow.GetComponent<BoxCollider>().center = new Vector3(0f, 0.2f, 0f);
         game.leftArrow.SetActive(false);
         game.rightArrow.SetActive(false);
         game.pucksPlayer1 = Pucks("PuckPlayer1");

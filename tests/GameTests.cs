@@ -271,6 +271,14 @@ public class GameTests : IDisposable
         Assert.Contains("Inning: Inning 2", screen);
         Assert.Equal(total, host.game.players[0].totalScore);
         Assert.False(host.game.isGameOver);
+        Puck next = null;
+        for (int i = 0; i < 100 && next == null; i++)
+        {
+            next = host.game.pucksPlayer1.Select(PuckOf).FirstOrDefault(p => p.gameObject.activeSelf && p.puckState == Puck.PuckState.Resting);
+            host.Run(next == null ? "wait 0.5" : "drag 0 -9 0 -8.1 0.15");
+        }
+        Assert.Equal(Puck.PuckState.Sliding, next.puckState);
+        Assert.True(next.GetComponent<Rigidbody>().velocity.z > 4f);
 
         screen = host.Run("home");
         Assert.StartsWith("screen: title", screen);
@@ -324,6 +332,8 @@ public class GameTests : IDisposable
         Assert.Equal(Puck.PuckState.Sliding, PuckOf(body.gameObject).puckState);
         Assert.Equal(5f, body.velocity.magnitude, 1);
         Assert.Equal(Math.Tan(10 * Math.PI / 180), body.velocity.x / body.velocity.z, 2);
+        host.Run("wait 1");
+        Assert.Equal(Math.Tan(10 * Math.PI / 180), body.transform.position.x / (body.transform.position.z + 9f), 2);
     }
 
     [Fact]
