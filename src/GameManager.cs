@@ -628,6 +628,9 @@ public class GameManager : MonoBehaviour
         try
         {
             isGameOver = true;
+            // A shot or pan queued by the match must not fire on the title screen.
+            CancelInvoke("NextShot");
+            CancelInvoke("PanPuck");
             ResetPucks(false);
             DecideLeadoffShooter(null);
             leftArrow.SetActive(false);
@@ -810,35 +813,40 @@ public class GameManager : MonoBehaviour
             players[0].totalScore += player1Score;
             players[1].totalScore += player2Score;
 
-            // NUM_INNINGS goes up on every tally, and it is also the divisor for WIN_PERCENT.
-            // Because the divisor counts innings rather than matches, 3 wins over 6 tallied
-            // innings gives 0.5.
+            // NUM_INNINGS goes up on every tally, while the match's record (wins, losses, ties,
+            // points and WIN_PERCENT over the matches played) is kept once, when its last inning
+            // is tallied.
             SaveData.saveData.NUM_INNINGS++;
+            bool matchOver = mint_inningCount >= mobj_guiScript.gint_numInnings;
             // figure out a winner
             if (players[0].totalScore > players[1].totalScore)
             {
                 // Save Stats
-                SaveData.saveData.WINS++;
-                SaveData.saveData.TOTAL_POINTS += players[0].totalScore;
-                intSavedWins = SaveData.saveData.WINS;
-                intSavedGames = SaveData.saveData.NUM_INNINGS;
-                float win = (float)intSavedWins / (float)intSavedGames;
-                SaveData.saveData.WIN_PERCENT = win;
+                if (matchOver)
+                {
+                    SaveData.saveData.WINS++;
+                    SaveData.saveData.TOTAL_POINTS += players[0].totalScore;
+                    intSavedWins = SaveData.saveData.WINS;
+                    intSavedGames = SaveData.saveData.WINS + SaveData.saveData.LOSS + SaveData.saveData.TIE;
+                    float win = (float)intSavedWins / (float)intSavedGames;
+                    SaveData.saveData.WIN_PERCENT = win;
+                }
                 mobj_winner = players[0];
                 mcummlstr_winnerMessage = players[0].name + " Wins" + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
             }
             else if (players[0].totalScore < players[1].totalScore)
             {
                 // Save Stats
-                SaveData.saveData.LOSS++;
-                intSavedWins = SaveData.saveData.WINS;
-                intSavedGames = SaveData.saveData.NUM_INNINGS;
-                float win = (float)intSavedWins / (float)intSavedGames;
-                SaveData.saveData.WIN_PERCENT = win;
+                if (matchOver)
+                {
+                    SaveData.saveData.LOSS++;
+                    intSavedWins = SaveData.saveData.WINS;
+                    intSavedGames = SaveData.saveData.WINS + SaveData.saveData.LOSS + SaveData.saveData.TIE;
+                    float win = (float)intSavedWins / (float)intSavedGames;
+                    SaveData.saveData.WIN_PERCENT = win;
+                }
                 mobj_winner = players[1];
-                // mbln_PlayCPU is initialised true and never changes in this class, so this branch
-                // always writes "Cpu Wins".
-                if (mbln_PlayCPU) {
+                if (mobj_guiScript.gbln_Playing_CPU) {
                     mcummlstr_winnerMessage = "Cpu Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
                 } else {
                     mcummlstr_winnerMessage = players[1].name + " " + players[1].playerNumber + " Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
@@ -847,7 +855,10 @@ public class GameManager : MonoBehaviour
             else
             {
                 // Save Stats
-                SaveData.saveData.TIE++;
+                if (matchOver)
+                {
+                    SaveData.saveData.TIE++;
+                }
                 mobj_winner = null;
                 mcummlstr_winnerMessage = "Tie Game " + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
             }

@@ -6,6 +6,7 @@ using System.IO;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Xml;
 using System.Threading;
 
@@ -37,11 +38,11 @@ public class Logger : MonoBehaviour {
     private const string POST_EVENT = "http://services.gamelogging.example/logging/event/";
     private const string POST_EXCEP = "http://services.gamelogging.example/logging/exception/";
     /// <summary>
-    /// Filled from the main thread and drained from the worker thread with no lock around either
-    /// side.
+    /// Filled from the main thread and drained from the worker thread, so both are concurrent
+    /// queues.
     /// </summary>
-    private Queue<LogEvent> event_Queue;
-    private Queue<LogException> exception_Queue;
+    private ConcurrentQueue<LogEvent> event_Queue;
+    private ConcurrentQueue<LogException> exception_Queue;
     /// <summary>
     /// Parallel lists: entry i of xmlKey pairs with entry i of xmlValue, so both must always be
     /// added to together.
@@ -85,8 +86,8 @@ public class Logger : MonoBehaviour {
             }
 
             // Initialize the queues.
-            event_Queue = new Queue<LogEvent>();
-            exception_Queue = new Queue<LogException>();
+            event_Queue = new ConcurrentQueue<LogEvent>();
+            exception_Queue = new ConcurrentQueue<LogException>();
             xmlKey = new List<string>();
             xmlValue = new List<string>();
 
@@ -131,14 +132,15 @@ public class Logger : MonoBehaviour {
 						{
                             // A failed send re-enqueues the item at the back and clears
                             // hasConnection, so the next pass waits 30 seconds.
-                            LogException(exception_Queue.Dequeue());
+                            exception_Queue.TryDequeue(out LogException logException);
+                            LogException(logException);
                         }
                         else
 						{
-                            LogEvent(event_Queue.Dequeue());
-                            // Cleared after any event send, even if more events are still queued
-                            // or the send failed.
-                            pendingData = false;
+                            event_Queue.TryDequeue(out LogEvent logEvent);
+                            LogEvent(logEvent);
+                            // Still set while events are queued, a failed send's among them.
+                            pendingData = !event_Queue.IsEmpty;
                         }
 						
 						Thread.Sleep(500);
@@ -170,11 +172,13 @@ public class Logger : MonoBehaviour {
 				// Send exception if any first.
 				if (exception_Queue.Count > 0)
 				{
-                    LogException(exception_Queue.Dequeue());
+                    exception_Queue.TryDequeue(out LogException logException);
+                    LogException(logException);
                 }
                 else
 				{
-                    LogEvent(event_Queue.Dequeue());
+                    event_Queue.TryDequeue(out LogEvent logEvent);
+                    LogEvent(logEvent);
                 }
 				
 				Thread.Sleep(500);
@@ -433,7 +437,11 @@ public class Logger : MonoBehaviour {
         }
         catch (System.Exception ex)
         {
-            Log("event_log_web_request_failed", ex.Message + ". Failed request: key = " + logEvent.Key + " value = " + logEvent.Value);
+            // A failed note of a failure is requeued alone, so notes do not nest in one another.
+            if (logEvent.Key != "event_log_web_request_failed")
+            {
+                Log("event_log_web_request_failed", ex.Message + ". Failed request: key = " + logEvent.Key + " value = " + logEvent.Value);
+            }
             // Each failed event send also queues an exception, which counts toward the
             // 50-exception cap in LogError.
             LogError("Exception Error #51: " + ex.Message, ex.StackTrace);

@@ -122,13 +122,13 @@ public class SaveData : MonoBehaviour
 
     /// <summary>
     /// File.Create replaces any existing stats file. On an exception this returns false and leaves
-    /// the reason in mstr_error_msg.
+    /// the reason in mstr_error_msg; the file is closed either way.
     /// </summary>
     public bool Save()
     {
         try
         {
-            FileStream file = File.Create(Application.persistentDataPath + STATS_FILE);
+            using FileStream file = File.Create(Application.persistentDataPath + STATS_FILE);
 
             PlayerData data = new PlayerData();
 
@@ -183,7 +183,7 @@ public class SaveData : MonoBehaviour
         {
             if (File.Exists(Application.persistentDataPath + STATS_FILE))
             {
-                FileStream file = File.Open(Application.persistentDataPath + STATS_FILE, FileMode.Open);
+                using FileStream file = File.Open(Application.persistentDataPath + STATS_FILE, FileMode.Open);
 
 
                 // Keys missing from the JSON keep the PlayerData initializer values. An empty file
@@ -220,7 +220,7 @@ public class SaveData : MonoBehaviour
             {
                 // This path runs only when no stats file exists, and it leaves the fields in
                 // memory unchanged.
-                FileStream file = File.Open(Application.persistentDataPath + STATS_FILE, FileMode.OpenOrCreate);
+                using FileStream file = File.Open(Application.persistentDataPath + STATS_FILE, FileMode.OpenOrCreate);
 
                 PlayerData data = new PlayerData();
 

@@ -112,6 +112,10 @@ public class GameTests : IDisposable
         Assert.Contains("Turn: " + (host.game.players[1].score > host.game.players[0].score ? "CPU" : "Player 1"), screen);
         PlayInning(host);
         Assert.StartsWith("screen: winner", host.Screen());
+        // The match's record is kept once, after its last inning.
+        Assert.Equal(1, SaveData.saveData.WINS + SaveData.saveData.LOSS + SaveData.saveData.TIE);
+        Assert.Equal(SaveData.saveData.WINS, SaveData.saveData.WIN_PERCENT);
+        Assert.Equal(SaveData.saveData.WINS * host.game.players[0].totalScore, SaveData.saveData.TOTAL_POINTS);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -142,11 +143,26 @@ public class LoggerTests : IDisposable
         {
             logger.LogError("error " + i, "stack");
         }
-        Queue<LogException> queue = (Queue<LogException>)typeof(Logger).GetField("exception_Queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger);
+        ConcurrentQueue<LogException> queue = (ConcurrentQueue<LogException>)typeof(Logger).GetField("exception_Queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger);
         LogException[] kept = queue.ToArray();
         Assert.Equal(53, kept.Length);
         Assert.Equal("error 52", kept[51].exceptionError);
         Assert.Equal("Max error count hit. Shutdown exception logging.", kept[52].exceptionError);
         Assert.Equal("Ann", kept[52].username);
+    }
+
+    [Fact]
+    public void AFailedNoteOfAFailureIsRequeuedWithoutANoteOfItsOwn()
+    {
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+        Logger logger = NewLogger();
+        MethodInfo send = typeof(Logger).GetMethod("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+        ConcurrentQueue<LogEvent> queue = (ConcurrentQueue<LogEvent>)typeof(Logger).GetField("event_Queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger);
+        send.Invoke(logger, new object[] { new LogEvent { Key = "shot", Value = "kept" } });
+        LogEvent note;
+        Assert.True(queue.TryDequeue(out note));
+        Assert.Equal("event_log_web_request_failed", note.Key);
+        send.Invoke(logger, new object[] { note });
+        Assert.Equal(new[] { "kept", note.Value }, queue.Select(e => e.Value));
     }
 }
