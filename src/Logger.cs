@@ -98,12 +98,8 @@ public class Logger : MonoBehaviour {
             bkgWorker.WorkerSupportsCancellation = true;
             bkgWorker.WorkerReportsProgress = false;
             bkgWorker.DoWork += new DoWorkEventHandler(BkgWorker_DoWork);
-            // The worker starts before hasConnection is set, so its first loop pass sees it false
-            // and sleeps 30 seconds.
+            // The worker checks the internet connection first, off the main thread.
             bkgWorker.RunWorkerAsync();
-
-            // Check internet connection.
-            hasConnection = CheckConnection("http://www.google.com");
         }
         catch (System.Exception)
         {
@@ -117,53 +113,64 @@ public class Logger : MonoBehaviour {
     {
         try
         {
+            // Check internet connection.
+            hasConnection = CheckConnection("http://www.google.com");
+
             // Exceptions are sent before events, and each send is followed by a half-second pause
             // to space requests out.
             while (!cancelAsync)
             {
-                // Check if there are any events or exceptions to be logged.
-                if (event_Queue.Count > 0 || exception_Queue.Count > 0)
+                try
                 {
-                    // Check if there is an internet connection.
-					if(hasConnection)
-					{
-						// Send exception if any first.
-						if (exception_Queue.Count > 0)
+                    // Check if there are any events or exceptions to be logged.
+                    if (event_Queue.Count > 0 || exception_Queue.Count > 0)
+                    {
+                        // Check if there is an internet connection.
+						if(hasConnection)
 						{
-                            // A failed send re-enqueues the item at the back and clears
-                            // hasConnection, so the next pass waits 30 seconds.
-                            exception_Queue.TryDequeue(out LogException logException);
-                            LogException(logException);
-                        }
-                        else
-						{
-                            event_Queue.TryDequeue(out LogEvent logEvent);
-                            LogEvent(logEvent);
-                            // Still set while events are queued, a failed send's among them.
-                            pendingData = !event_Queue.IsEmpty;
-                        }
+							// Send exception if any first.
+							if (exception_Queue.Count > 0)
+							{
+                                // A failed send re-enqueues the item at the back and clears
+                                // hasConnection, so the next pass waits 30 seconds.
+                                exception_Queue.TryDequeue(out LogException logException);
+                                LogException(logException);
+                            }
+                            else
+							{
+                                event_Queue.TryDequeue(out LogEvent logEvent);
+                                LogEvent(logEvent);
+                                // Still set while events are queued, a failed send's among them.
+                                pendingData = !event_Queue.IsEmpty;
+                            }
 						
-						Thread.Sleep(500);
-					}
+							Thread.Sleep(500);
+						}
+						else
+						{
+							// Sleep 30 seconds before checking network.
+							Thread.Sleep(Convert.ToInt32(30000));
+						}
+                    }
 					else
 					{
-						// Sleep 30 seconds before checking network.
-						Thread.Sleep(Convert.ToInt32(30000));
+						// While waiting for a new event, sleep for 1 second.
+                    	Thread.Sleep(CHECK_QUEUE_INTERVAL);
+					}
+
+					if ( DateTime.Now.Ticks > nextCheck )
+					{
+						// 10 ticks per microsecond × 1000 × 1000 × 60 = 600,000,000 ticks, which is
+						// one minute.
+						nextCheck = DateTime.Now.Ticks + 10L * 1000L * 1000L * 60L; // 1 Minute.
+						hasConnection = CheckConnection("http://www.google.com");
 					}
                 }
-				else
-				{
-					// While waiting for a new event, sleep for 1 second.
-                	Thread.Sleep(CHECK_QUEUE_INTERVAL);
-				}
-
-				if ( DateTime.Now.Ticks > nextCheck )
-				{
-					// 10 ticks per microsecond × 1000 × 1000 × 60 = 600,000,000 ticks, which is
-					// one minute.
-					nextCheck = DateTime.Now.Ticks + 10L * 1000L * 1000L * 60L; // 1 Minute.
-					hasConnection = CheckConnection("http://www.google.com");
-				}
+                catch (System.Exception ex)
+                {
+                    // A failed pass keeps only the message; the loop goes on.
+                    errorMsg = ex.Message;
+                }
             }
 
             // Submit pending events or excpetions at close of application.
@@ -186,8 +193,6 @@ public class Logger : MonoBehaviour {
         }
         catch (System.Exception ex)
         {
-            // Any exception ends the worker loop for the rest of the session; only the message is
-            // kept.
             errorMsg = ex.Message;
         }
     }
@@ -373,9 +378,10 @@ public class Logger : MonoBehaviour {
             request.Timeout = 20000;
 
 
-            Stream stream = request.GetRequestStream();
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Close();
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(bytes, 0, bytes.Length);
+            }
 
             using (System.Net.WebResponse response = request.GetResponse())
             {
@@ -421,9 +427,10 @@ public class Logger : MonoBehaviour {
             request.Timeout = 20000;
 
 
-            System.IO.Stream stream = request.GetRequestStream();
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Close();
+            using (System.IO.Stream stream = request.GetRequestStream())
+            {
+                stream.Write(bytes, 0, bytes.Length);
+            }
 
             using (WebResponse response = request.GetResponse())
             {
@@ -502,9 +509,6 @@ public class Logger : MonoBehaviour {
     {
         cancelAsync = true;
         bkgWorker.CancelAsync();
-        // Clearing the queues here discards whatever the worker has not yet sent.
-        event_Queue.Clear();
-        exception_Queue.Clear();
     }
 
     #endregion

@@ -29,10 +29,13 @@ public class LoggerTests : IDisposable
     }
 
     /// <summary>
-    /// Quits, as the game does, so that the logger drops what it has not sent.
+    /// Drops what the logger has not sent, so that its last drain posts nothing to the next test's
+    /// service, and quits, as the game does.
     /// </summary>
     public void Dispose()
     {
+        ((ConcurrentQueue<LogEvent>)typeof(Logger).GetField("event_Queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Logger.logger)).Clear();
+        ((ConcurrentQueue<LogException>)typeof(Logger).GetField("exception_Queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Logger.logger)).Clear();
         mobj_host.Run("escape");
         mobj_server.Stop();
     }
@@ -114,7 +117,7 @@ public class LoggerTests : IDisposable
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + gone.Port);
         Logger logger = NewLogger();
         Assert.False(logger.hasConnection);
-        // Past the worker's first check, which fails too; then a check that passes, and a send
+        // Past the worker's first checks, which fail; then a check that passes, and a send
         // that fails.
         Thread.Sleep(1500);
         logger.hasConnection = true;
