@@ -54,7 +54,7 @@ public class GameManager : MonoBehaviour
     public int numberOfPlayers = 2;
     private int activePlayerIndex = 0;
     private int mint_inningCount = 1;
-    private DateTime mstr_dateStamp;
+    private DateTime mdt_dateStamp;
 
     private GameObject activePuck;
     public List<GameObject> pucksPlayer1;
@@ -575,8 +575,8 @@ public class GameManager : MonoBehaviour
             }
             isGameOver = false;
 
-            mstr_dateStamp = DateTime.Now;
-            mobj_guiScript.gdt_timeStamp = mstr_dateStamp;
+            mdt_dateStamp = DateTime.Now;
+            mobj_guiScript.gdt_timeStamp = mdt_dateStamp;
             ResetPucks(false);
             DecideLeadoffShooter(players[0]);
             mobj_guiScript.gint_numInnings = PlayerPrefs.GetInt("NUM_INN_INPUT");
@@ -597,8 +597,8 @@ public class GameManager : MonoBehaviour
         {
             ShowTopViewCamera(false);
             isGameOver = false;
-            mstr_dateStamp = DateTime.Now;
-            mobj_guiScript.gdt_timeStamp = mstr_dateStamp;
+            mdt_dateStamp = DateTime.Now;
+            mobj_guiScript.gdt_timeStamp = mdt_dateStamp;
             ResetPucks(true);
             mobj_guiScript.EnableUI(whichCanvas.ingame);
             StartCoroutine(mobj_guiScript.DisplayMessage("Begin\r\nMatch", 1));
@@ -687,8 +687,8 @@ public class GameManager : MonoBehaviour
         try
         {
             isGameOver = false;
-            mstr_dateStamp = DateTime.Now;
-            mobj_guiScript.gdt_timeStamp = mstr_dateStamp;
+            mdt_dateStamp = DateTime.Now;
+            mobj_guiScript.gdt_timeStamp = mdt_dateStamp;
             ResetPucks(true);
             mobj_guiScript.EnableUI(whichCanvas.ingame);
             StartCoroutine(mobj_guiScript.DisplayMessage("Inning Change", 1));
@@ -724,7 +724,7 @@ public class GameManager : MonoBehaviour
         Score tScore;
         List<Score> listScore1 = new List<Score>();
         List<Score> listScore2 = new List<Score>();
-        string mcummlstr_winnerMessage = string.Empty;
+        string winnerMessage = string.Empty;
 
         try
         {
@@ -832,7 +832,7 @@ public class GameManager : MonoBehaviour
                     SaveData.saveData.WIN_PERCENT = win;
                 }
                 mobj_winner = players[0];
-                mcummlstr_winnerMessage = players[0].name + " Wins" + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
+                winnerMessage = players[0].name + " Wins" + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
             }
             else if (players[0].totalScore < players[1].totalScore)
             {
@@ -847,9 +847,9 @@ public class GameManager : MonoBehaviour
                 }
                 mobj_winner = players[1];
                 if (mobj_guiScript.gbln_Playing_CPU) {
-                    mcummlstr_winnerMessage = "Cpu Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
+                    winnerMessage = "Cpu Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
                 } else {
-                    mcummlstr_winnerMessage = players[1].name + " " + players[1].playerNumber + " Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
+                    winnerMessage = players[1].name + " " + players[1].playerNumber + " Wins" + "\r\n\r\n" + players[1].totalScore.ToString() + " to " + players[0].totalScore.ToString();
                 }
             }
             else
@@ -860,10 +860,10 @@ public class GameManager : MonoBehaviour
                     SaveData.saveData.TIE++;
                 }
                 mobj_winner = null;
-                mcummlstr_winnerMessage = "Tie Game " + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
+                winnerMessage = "Tie Game " + "\r\n\r\n" + players[0].totalScore.ToString() + " to " + players[1].totalScore.ToString();
             }
             SaveData.saveData.Save();
-            return mcummlstr_winnerMessage;
+            return winnerMessage;
         }
         catch(Exception e)
         {

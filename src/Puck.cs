@@ -49,7 +49,7 @@ public class Puck : MonoBehaviour
     /// Were not recording every frame or that may cause throw errors
     /// Spaces the recording out just a little bit.
     /// </summary>
-    private float timeBetweeenChecks = 0.02f;
+    private float timeBetweenChecks = 0.02f;
 
     /// <summary>
     /// Distance in the y direction.  How far below puck the ray shoots.
@@ -378,8 +378,8 @@ public class Puck : MonoBehaviour
                             trackedPositions.Add(new PositionWithTime(transform.position, Time.time));
                         }
 
-                        // Add new position every (timesBetweenChecks) seconds.
-                        if (trackedPositions.Last().Time < Time.time - timeBetweeenChecks)
+                        // Add new position every timeBetweenChecks seconds.
+                        if (trackedPositions.Last().Time < Time.time - timeBetweenChecks)
                         {
                             trackedPositions.Add(new PositionWithTime(transform.position, Time.time));
                         }
