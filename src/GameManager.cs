@@ -297,8 +297,8 @@ public class GameManager : MonoBehaviour
             o.GetComponent<Puck>().puckState = Puck.PuckState.Resting;
             o.GetComponent<Puck>().Score = 0;
             o.GetComponent<Puck>().Foul = false;
-            o.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 0f);
-            o.GetComponent<Rigidbody>().angularVelocity = new Vector3(0f, 0f, 0f);
+            o.GetComponent<Rigidbody>().velocity = Vector3.zero;
+            o.GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
             o.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
             o.GetComponent<SphereCollider>().enabled = false;
             o.GetComponent<MeshCollider>().enabled = true;
@@ -735,7 +735,7 @@ public class GameManager : MonoBehaviour
                 score = x.GetComponent<Puck>().GetFinalScore();
                 if (score > 0)
                 {
-                    tScore = new Score() { score = score, position = x.GetComponent<Puck>().transform.position.z };
+                    tScore = new Score() { score = score, position = x.transform.position.z };
                     if (score == 1)
                     {
                         SaveData.saveData.TOTAL_1_POINTERS_END++;
@@ -761,7 +761,7 @@ public class GameManager : MonoBehaviour
                 score = x.GetComponent<Puck>().GetFinalScore();
                 if (score > 0)
                 {
-                    tScore = new Score() { score = score, position = x.GetComponent<Puck>().transform.position.z };
+                    tScore = new Score() { score = score, position = x.transform.position.z };
                     listScore2.Add(tScore);
                 }
             }
@@ -828,7 +828,7 @@ public class GameManager : MonoBehaviour
                     SaveData.saveData.TOTAL_POINTS += players[0].totalScore;
                     intSavedWins = SaveData.saveData.WINS;
                     intSavedGames = SaveData.saveData.WINS + SaveData.saveData.LOSS + SaveData.saveData.TIE;
-                    float win = (float)intSavedWins / (float)intSavedGames;
+                    float win = (float)intSavedWins / intSavedGames;
                     SaveData.saveData.WIN_PERCENT = win;
                 }
                 mobj_winner = players[0];
@@ -842,7 +842,7 @@ public class GameManager : MonoBehaviour
                     SaveData.saveData.LOSS++;
                     intSavedWins = SaveData.saveData.WINS;
                     intSavedGames = SaveData.saveData.WINS + SaveData.saveData.LOSS + SaveData.saveData.TIE;
-                    float win = (float)intSavedWins / (float)intSavedGames;
+                    float win = (float)intSavedWins / intSavedGames;
                     SaveData.saveData.WIN_PERCENT = win;
                 }
                 mobj_winner = players[1];
@@ -953,7 +953,6 @@ public class GameManager : MonoBehaviour
     {
         // Turns off shadow casting and receiving on every mesh under the "BarScene" object and
         // sets the shadow distance to 10.
-        ShadowCastingMode shadowCasting = ShadowCastingMode.Off;
         UnityEngine.QualitySettings.shadowDistance = 10;
 
         GameObject scene = GameObject.Find("BarScene");

@@ -97,7 +97,7 @@ public class Logger : MonoBehaviour {
             // cancellation property.
             bkgWorker.WorkerSupportsCancellation = true;
             bkgWorker.WorkerReportsProgress = false;
-            bkgWorker.DoWork += new DoWorkEventHandler(BkgWorker_DoWork);
+            bkgWorker.DoWork += BkgWorker_DoWork;
             // The worker checks the internet connection first, off the main thread.
             bkgWorker.RunWorkerAsync();
         }
@@ -149,7 +149,7 @@ public class Logger : MonoBehaviour {
 						else
 						{
 							// Sleep 30 seconds before checking network.
-							Thread.Sleep(Convert.ToInt32(30000));
+							Thread.Sleep(30000);
 						}
                     }
 					else
@@ -160,9 +160,7 @@ public class Logger : MonoBehaviour {
 
 					if ( DateTime.Now.Ticks > nextCheck )
 					{
-						// 10 ticks per microsecond × 1000 × 1000 × 60 = 600,000,000 ticks, which is
-						// one minute.
-						nextCheck = DateTime.Now.Ticks + 10L * 1000L * 1000L * 60L; // 1 Minute.
+						nextCheck = DateTime.Now.Ticks + TimeSpan.TicksPerSecond * CHECK_NETWORK_INTERVAL;
 						hasConnection = CheckConnection("http://www.google.com");
 					}
                 }
@@ -173,8 +171,8 @@ public class Logger : MonoBehaviour {
                 }
             }
 
-            // Submit pending events or excpetions at close of application.
-            while ((event_Queue.Count > 0 | exception_Queue.Count > 0) && hasConnection)
+            // Submit pending events or exceptions at close of application.
+            while ((event_Queue.Count > 0 || exception_Queue.Count > 0) && hasConnection)
             {
 				// Send exception if any first.
 				if (exception_Queue.Count > 0)

@@ -405,11 +405,8 @@ public class Puck : MonoBehaviour
 
                                 if (gameObject.tag == "PuckPlayer1")
                                 {
-                                    float avgVelocity = 0;
-                                    int shots = 0;
-                                    shots = SaveData.saveData.TOTAL_SHOTS;
-                                    shots++;
-                                    avgVelocity = SaveData.saveData.AVG_VELOCITY;
+                                    int shots = SaveData.saveData.TOTAL_SHOTS + 1;
+                                    float avgVelocity = SaveData.saveData.AVG_VELOCITY;
                                     // A stored NaN average would poison every later average, so it
                                     // is reset to zero.
                                     if (float.IsNaN(avgVelocity))
@@ -546,9 +543,8 @@ public class Puck : MonoBehaviour
                     if (_rigidbody.IsSleeping())
                     {
                         _meshCollider.enabled = false;
-                        // The double assignment stores the same value. The puck is locked to the
-                        // table plane while stopped.
-                        _rigidbody.constraints = _rigidbody.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezeRotationX;
+                        // The puck is locked to the table plane while stopped.
+                        _rigidbody.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezeRotationX;
 
                         // Enables the spherecollider and the Puck is stopped.  After this all that should be left
                         // is update the score.
